@@ -9,7 +9,6 @@ using System.Data.OleDb;
 
 
 using QUATEVIA.API.PP.UTILS.BD;
-using QUATEVIA.API.PP.UTILS.EX;
 
 namespace REQDATIM {
     public class ORequetes {

@@ -1,10 +1,7 @@
 namespace dalia
 {
 using System;
-using STRUCTURESBASE;
 using QUATEVIA.API.PP.MCO.DATIM;
-using QUATEVIA.API.PP.MCO.DATIM.Exporteur;
-using QUATEVIA.API.PP.UTILS.TOOLS;
 using QUATEVIA.API.PP.UTILS.BD;
 using System.Data.OleDb;
 using System.IO;
@@ -12,8 +9,6 @@ using System.Text;
 using commun;
 using System.Windows.Forms;
 using System.Reflection;
-using CS_Script;
-using IndependantTransformation;
 	/// <summary>
 	/// Runs the year-specific anonymisation of a stay file, renumbers its output and loads the
 	/// result into the local database for rule checks. All work files are fixed names under the
