@@ -8,6 +8,7 @@
  *   -DGENRSA_2006P libdllgenrsap1010T3.so genrsap (10 strings)                RSA 213
  *   -DGENRSA_2007  libgenrsa2007.so       genrsa  (AppelDllExternes2007)      RSA 214
  *   -DGENRSA_2008  libgenrsa2008.so       genrsa  (AppelDllExternes2008)      RSA 215
+ * A byte-order mark at the head of the RSS file (Mono writes one with Encoding.Default) is dropped.
  * Returns 0, or 2 when a file cannot be opened. */
 #include <stdio.h>
 #include <stdlib.h>
@@ -138,6 +139,7 @@ static int traiter(const char *ficEnt, const char *ficSor, const char *ficTra, c
         int n, nbdas, nbdad, nbact;
         num++;
         l[strcspn(l, "\r\n")] = 0;
+        if (num == 1 && strncmp(l, "\xEF\xBB\xBF", 3) == 0) memmove(l, l + 3, strlen(l + 2));
         if (strlen(l) < 12) continue;
         v = version(l);
         if ((int)strlen(l) < v->fixe) continue;

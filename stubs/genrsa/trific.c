@@ -1,4 +1,5 @@
 /* STAND-IN: trific, the native sort that CTrier.LanceTri calls (shared/DESIGN.md, section 6).
+ * A byte-order mark at the head of the file (Mono writes one with Encoding.Default) is dropped.
  * Sorts the lines of the file in place, leaving out the blank ones; gives the number of lines read
  * and the number of lines kept. Returns 0, or 2 when the file cannot be opened. */
 #include <stdio.h>
@@ -22,6 +23,7 @@ int trific(const char *fichier, unsigned long long *nbLigTT, unsigned long long 
     if (!(f = fopen(chemin, "r"))) return 2;
     while (fgets(ligne, sizeof ligne, f)) {
         ligne[strcspn(ligne, "\r\n")] = 0;
+        if (*nbLigTT == 0 && strncmp(ligne, "\xEF\xBB\xBF", 3) == 0) memmove(ligne, ligne + 3, strlen(ligne + 2));
         (*nbLigTT)++;
         if (strspn(ligne, " \t") == strlen(ligne)) continue;
         if (n == cap) lignes = realloc(lignes, (cap = cap ? 2 * cap : 256) * sizeof *lignes);
