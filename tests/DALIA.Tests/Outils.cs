@@ -62,6 +62,18 @@ namespace DALIA.Tests
             return sFic;
         }
 
+        /// <summary>
+        /// The format files of the install copied into the user's format folder, as frDalia_Load does.
+        /// </summary>
+        public static void CopierFormats()
+        {
+            OConfig oConf = new OConfig();
+            foreach (string sFic in Directory.GetFiles(oConf.sDirSys + "\\fmt"))
+            {
+                File.Copy(sFic, Path.Combine(oConf.sDirFmt, Path.GetFileName(sFic)), true);
+            }
+        }
+
         public static RefDATIM ImporterKit()
         {
             OConfig oConf = new OConfig();
@@ -85,9 +97,9 @@ namespace DALIA.Tests
             sb.Append(sClassif).Append(sGhm).Append(' ').Append(sVersion).Append("000").Append("750000001").Append(b113 ? "013" : "011");
             sb.Append(sNumRss.PadRight(b113 ? 20 : 7)).Append(("ADM" + sNumRss).PadRight(20)).Append("0000000001");
             sb.Append("15061950").Append('2').Append(sUM.PadRight(4)).Append(sDatEnt).Append("81").Append(sDatSor).Append("81");
-            sb.Append("    ").Append("00").Append(b113 ? new string(' ', 9) : "");
+            sb.Append("0000").Append("00").Append(b113 ? new string(' ', 9) : "");
             sb.Append(tDas.Length.ToString("00")).Append("00").Append(tActes.Length.ToString("00"));
-            sb.Append(sDP.PadRight(8)).Append(new string(' ', 8)).Append("   ").Append(new string(' ', 15));
+            sb.Append(sDP.PadRight(8)).Append("R69".PadRight(8)).Append("000").Append(new string(' ', 15));
             foreach (string sDas in tDas)
             {
                 sb.Append(sDas.PadRight(8));

@@ -37,7 +37,7 @@ namespace CS_Script
             System.CodeDom.Compiler.CompilerResults cr = icc.CompileAssemblyFromSource(cplist, sourceText);
 
             // check for compilation errors and return result immediately if any found
-            if (cr.Errors.Count > 0)
+            if (cr.Errors.HasErrors)
             {
                 return false;
             }
