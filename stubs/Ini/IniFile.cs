@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
 namespace Ini
 {
@@ -33,7 +32,7 @@ namespace Ini
 
         public void IniWriteValue(string Section, string Key, string Value)
         {
-            List<string> lines = File.Exists(path) ? new List<string>(File.ReadAllLines(path, Encoding.Default)) : new List<string>();
+            List<string> lines = File.Exists(path) ? new List<string>(File.ReadAllLines(path)) : new List<string>();
             int iSection = lines.FindIndex(l => IsSection(l, Section));
             if (iSection < 0)
             {
@@ -55,14 +54,14 @@ namespace Ini
                     lines.Insert(i, Key + "=" + Value);
                 }
             }
-            File.WriteAllLines(path, lines.ToArray(), Encoding.Default);
+            File.WriteAllLines(path, lines.ToArray());
         }
 
         public string IniReadValue(string Section, string Key)
         {
             if (!File.Exists(path)) return "";
             bool bIn = false;
-            foreach (string sLine in File.ReadAllLines(path, Encoding.Default))
+            foreach (string sLine in File.ReadAllLines(path))
             {
                 if (sLine.Trim().StartsWith("["))
                 {

@@ -131,6 +131,22 @@ namespace DALIA.Tests
             Assert.Equal("1111111", File.ReadAllLines(oTrt.sFicRSALog).Last());
         }
 
+        [Fact]
+        public void TrtRSA_2006_CallsTheLibraryOfTheStatus()
+        {
+            Outils.CopierFormats();
+            OTraitDATIM oTrt = new OTraitDATIM(new OFichiersXml(new OConfig()));
+            string sFic = FichierRss("111", Outils.Dossier());
+
+            foreach (string sStatut in new[] { "1", "2" })
+            {
+                File.Delete(oTrt.sFicRSA);
+                Assert.Equal(0, oTrt.TrtRSA(sFic, "2006", "1", sStatut));
+                Assert.Equal(new[] { "213", "213", "213" }, File.ReadAllLines(oTrt.sFicRSA).Select(l => l.Substring(9, 3)));
+            }
+            Assert.Equal(-1, oTrt.TrtRSA(sFic, "2006", "1", "3"));
+        }
+
         private const string Regles = @"
 using QUATEVIA.API.PP.MCO.DATIM;
 public class DATIMRules
