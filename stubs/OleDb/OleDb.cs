@@ -122,7 +122,7 @@ namespace System.Data.OleDb
         public void Dispose() { }
     }
 
-    public class OleDbDataReader : IDisposable
+    public class OleDbDataReader
     {
         private readonly SqliteCommand command;
         private readonly SqliteDataReader reader;
@@ -140,23 +140,9 @@ namespace System.Data.OleDb
             return reader.Read();
         }
 
-        // Jet names a column after the column itself, also when the select list wraps it in
-        // parentheses or qualifies it with its table.
         public object this[string sName]
         {
-            get
-            {
-                for (int i = 0; i < reader.FieldCount; i++)
-                {
-                    string sCol = reader.GetName(i).Trim('(', ')', ' ');
-                    if (string.Equals(sCol, sName, StringComparison.OrdinalIgnoreCase)
-                        || sCol.EndsWith("." + sName, StringComparison.OrdinalIgnoreCase))
-                    {
-                        return reader.GetValue(i);
-                    }
-                }
-                throw new IndexOutOfRangeException(sName);
-            }
+            get { return reader[sName]; }
         }
 
         public void Close()
@@ -166,11 +152,6 @@ namespace System.Data.OleDb
                 reader.Close();
                 command.Dispose();
             }
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
     }
 
