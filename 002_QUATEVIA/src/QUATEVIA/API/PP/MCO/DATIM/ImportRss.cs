@@ -12,15 +12,15 @@ namespace QUATEVIA.API.PP.MCO.DATIM
     /// </summary>
     public class ImportRss
     {
-        private string sConnexion;
-
         public ImportRss()
         {
         }
 
+        /// <summary>
+        /// La chaîne de connexion est aussi passée à chaque appel, qui est celle utilisée.
+        /// </summary>
         public ImportRss(string sCnxString)
         {
-            sConnexion = sCnxString;
         }
 
         /// <summary>
