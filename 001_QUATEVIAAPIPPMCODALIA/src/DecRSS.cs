@@ -73,8 +73,8 @@ namespace QUATEVIA.API.PP.MCO.DALIA
                 throw new DirectoryNotFoundException("Dossier résultat introuvable !");
             }
 
-            // Writers are only closed at the end, so an exception while reading leaves the files
-            // open and the outputs possibly incomplete.
+            // The reader and the writers are closed whatever happens while reading, so the outputs
+            // written so far are flushed and no file stays locked.
             var FicRSS = new StreamReader(FileToProcess, Encoding.Default);
             StreamWriter TxtFicRSS = new StreamWriter(ResultDir + "\\rss_fix.txt", false, Encoding.Default);
             StreamWriter TxtFicDAS = new StreamWriter(ResultDir + "\\rss_das.txt", false, Encoding.Default);
@@ -85,98 +85,103 @@ namespace QUATEVIA.API.PP.MCO.DALIA
             String Dat1 = "#$#$$$$";
             int Ind = 1;
 
-            while ((Ligne = FicRSS.ReadLine()) != null)
+            try
             {
-                // Shorter lines are skipped silently, since the fixed part would not fit.
-                if (Ligne.Length >= LongLigneDas)
+                while ((Ligne = FicRSS.ReadLine()) != null)
                 {
-                    // Lines from another format version are ignored, so a file mixing versions
-                    // only yields the records of the requested one.
-                    if (String.Compare(Ligne, PosBlocVersion, VersionRSS, 0, LongBlocVersion) == 0)
+                    // Shorter lines are skipped silently, since the fixed part would not fit.
+                    if (Ligne.Length >= LongLigneDas)
                     {
-                        // Consecutive lines sharing the same key are numbered 1, 2, 3...; a new
-                        // key restarts at 1. Only adjacent lines are grouped, so the input must be
-                        // sorted by key.
-                        if (String.Compare(Ligne, PosInfGen_Dat1, Dat1, 0, LongDat1) != 0)
+                        // Lines from another format version are ignored, so a file mixing versions
+                        // only yields the records of the requested one.
+                        if (String.Compare(Ligne, PosBlocVersion, VersionRSS, 0, LongBlocVersion) == 0)
                         {
-                            Ind = 1;
-                            Dat1 = Ligne.Substring(PosInfGen_Dat1, LongDat1);
-                        }
-                        else
-                        {
-                            Ind = Ind + 1;
-                        }
-
-                        // Lines beyond the 25th for one key are skipped in all three outputs, but
-                        // still counted, so the numbering of the key stays consistent.
-                        if (Ind <= 25)
-                        {
-                            //Ecriture de la partie fixe du RSS
-                            TxtFicRSS.WriteLine("{0}{1}", Ind.ToString().PadLeft(2, '0'), Ligne.Substring(0, LongLigneDas));
-
-                            //Détails des DAS
-                            int nbreDas = 0;
-                            // A non-numeric count gives 0, so the line still gets its fixed part
-                            // written but no diagnosis lines.
-                            try
+                            // Consecutive lines sharing the same key are numbered 1, 2, 3...; a new
+                            // key restarts at 1. Only adjacent lines are grouped, so the input must be
+                            // sorted by key.
+                            if (String.Compare(Ligne, PosInfGen_Dat1, Dat1, 0, LongDat1) != 0)
                             {
-                                nbreDas = Convert.ToInt32(Ligne.Substring(PosNombreDAS, 2));
+                                Ind = 1;
+                                Dat1 = Ligne.Substring(PosInfGen_Dat1, LongDat1);
                             }
-                            catch
+                            else
                             {
-                                nbreDas = 0;
+                                Ind = Ind + 1;
                             }
 
-                            for (int i = 0; i < nbreDas; i++)
+                            // Lines beyond the 25th for one key are skipped in all three outputs, but
+                            // still counted, so the numbering of the key stays consistent.
+                            if (Ind <= 25)
                             {
-                                // Diagnosis blocks follow the fixed part directly, 8 characters
-                                // each, of which only the first 6 are kept.
-                                TxtFicDAS.WriteLine("{0}{1}{2}{3}", Dat1, Ind.ToString().PadLeft(2, '0'), (i + 1).ToString().PadLeft(2, '0'), Ligne.Substring(LongLigneDas + i * LongBlocDas, 6));
-                            }
+                                //Ecriture de la partie fixe du RSS
+                                TxtFicRSS.WriteLine("{0}{1}", Ind.ToString().PadLeft(2, '0'), Ligne.Substring(0, LongLigneDas));
 
-                            //Détails des Actes
-                            int nbreActeOubli = 0;
-                            try
-                            {
-                                nbreActeOubli = Convert.ToInt32(Ligne.Substring(PosNombreOActes, 2));
-                            }
-                            catch
-                            {
-                                nbreActeOubli = 0;
-                            }
-                            int nbreActe = 0;
-                            try
-                            {
-                                nbreActe = Convert.ToInt32(Ligne.Substring(PosNombreActes, 2));
-                            }
-                            catch
-                            {
-                                nbreActe = 0;
-                            }
+                                //Détails des DAS
+                                int nbreDas = 0;
+                                // A non-numeric count gives 0, so the line still gets its fixed part
+                                // written but no diagnosis lines.
+                                try
+                                {
+                                    nbreDas = Convert.ToInt32(Ligne.Substring(PosNombreDAS, 2));
+                                }
+                                catch
+                                {
+                                    nbreDas = 0;
+                                }
 
-                            String detActe = string.Empty;
-                            for (int i = 0; i < nbreActe; i++)
-                            {
-                                // Offset skips the fixed part, then all diagnosis and
-                                // forgotten-act blocks (both counted at the 8-character diagnosis
-                                // block size), then i act blocks of 26, then 8 more. Example with
-                                // "111", 2 diagnoses, 1 forgotten act, second act: 143 + 3*8 + 26
-                                // + 8 = 201. A line too short for this offset throws and ends the
-                                // whole run.
-                                detActe = Ligne.Substring(LongLigneDas + (nbreActeOubli + nbreDas) * LongBlocDas + i * LongBlocAct + 8, LongDetActe);
-                                // The 8-character act detail is written as its first 7 characters,
-                                // a slash, then the last one.
-                                TxtFicAct.WriteLine("{0}{1}{2}{3}/{4}", Dat1, Ind.ToString().PadLeft(2, '0'), (i + 1).ToString().PadLeft(2, '0'), detActe.Substring(0, 7), detActe.Substring(7, 1));
+                                for (int i = 0; i < nbreDas; i++)
+                                {
+                                    // Diagnosis blocks follow the fixed part directly, 8 characters
+                                    // each, of which only the first 6 are kept.
+                                    TxtFicDAS.WriteLine("{0}{1}{2}{3}", Dat1, Ind.ToString().PadLeft(2, '0'), (i + 1).ToString().PadLeft(2, '0'), Ligne.Substring(LongLigneDas + i * LongBlocDas, 6));
+                                }
+
+                                //Détails des Actes
+                                int nbreActeOubli = 0;
+                                try
+                                {
+                                    nbreActeOubli = Convert.ToInt32(Ligne.Substring(PosNombreOActes, 2));
+                                }
+                                catch
+                                {
+                                    nbreActeOubli = 0;
+                                }
+                                int nbreActe = 0;
+                                try
+                                {
+                                    nbreActe = Convert.ToInt32(Ligne.Substring(PosNombreActes, 2));
+                                }
+                                catch
+                                {
+                                    nbreActe = 0;
+                                }
+
+                                String detActe = string.Empty;
+                                for (int i = 0; i < nbreActe; i++)
+                                {
+                                    // Offset skips the fixed part, then all diagnosis and
+                                    // forgotten-act blocks (both counted at the 8-character diagnosis
+                                    // block size), then i act blocks of 26, then 8 more. Example with
+                                    // "111", 2 diagnoses, 1 forgotten act, second act: 143 + 3*8 + 26
+                                    // + 8 = 201. A line too short for this offset throws and ends the
+                                    // whole run.
+                                    detActe = Ligne.Substring(LongLigneDas + (nbreActeOubli + nbreDas) * LongBlocDas + i * LongBlocAct + 8, LongDetActe);
+                                    // The 8-character act detail is written as its first 7 characters,
+                                    // a slash, then the last one.
+                                    TxtFicAct.WriteLine("{0}{1}{2}{3}/{4}", Dat1, Ind.ToString().PadLeft(2, '0'), (i + 1).ToString().PadLeft(2, '0'), detActe.Substring(0, 7), detActe.Substring(7, 1));
+                                }
                             }
                         }
                     }
                 }
             }
-
-            TxtFicAct.Close();
-            TxtFicDAS.Close();
-            TxtFicRSS.Close();
-            FicRSS.Close();
+            finally
+            {
+                TxtFicAct.Close();
+                TxtFicDAS.Close();
+                TxtFicRSS.Close();
+                FicRSS.Close();
+            }
         }
 
         /// <summary>

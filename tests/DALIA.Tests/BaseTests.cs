@@ -35,6 +35,8 @@ namespace DALIA.Tests
             string sDelim = Outils.Fichier(sDir, "delim.txt", "1; deux ;3.5", "2;;");
             string sFixe = Outils.Fichier(sDir, "fixe.txt", " ab  12", "    0042");
             AccesBD oBd = new AccesBD(Outils.Cnx);
+            // another database opened meanwhile leaves this one's connection as it is
+            new AccesBD(new ORequetes(Path.Combine(sDir, "autre.mdb")).sConnexion);
 
             Assert.True(oBd.ImporterFichier(sDelim, "T_ESSAI", 1));
             Assert.True(oBd.ImporterFichier(sDelim, "T_ESSAI", 1));
@@ -57,6 +59,7 @@ namespace DALIA.Tests
             AccesBD oBd = new AccesBD(Outils.Cnx);
             oBd.doREQ_ACT("DELETE * FROM T_RESULDATIM");
             DATIMEngine oMoteur = new DATIMEngine(Outils.Cnx, 2);
+            new DATIMEngine(Outils.Cnx, 5);
 
             oMoteur.ExecTest(1, "0.175", "VALEUR > 0.2", "GetScoreStd");
             oMoteur.ExecTest(3, "0.6", "VALEUR > 0.5", "GetScoreStd");
@@ -72,6 +75,11 @@ namespace DALIA.Tests
             Assert.Equal(3, oReq.ODSResDatim.Tables["RESDATIM"].Rows.Count);
             Assert.Equal("0.5", oReq.sScoreQ1);
             Assert.Equal("1.7", oReq.sScoreQ2);
+
+            // no test of module 2 left: its score is empty
+            oBd.doREQ_ACT("DELETE * FROM T_RESULDATIM WHERE TEST > 1");
+            Assert.Equal(1, oReq.ODSResDatim.Tables["RESDATIM"].Rows.Count);
+            Assert.Equal("", oReq.sScoreQ2);
         }
 
         private static object Arrondi(object o)

@@ -81,7 +81,7 @@ namespace DALIA.Tests
         {
             OGestionInterface oGst = new OGestionInterface();
             ComboBox cbAnnee = new ComboBox(), cbTrim = new ComboBox();
-            cbAnnee.Items.AddRange(new object[] { "2006", "2008" });
+            cbAnnee.Items.AddRange(new object[] { "2006", "2008", "2009" });
 
             cbAnnee.SelectedIndex = 0;
             oGst.CreaPeriode(cbTrim, cbAnnee, "2006");
@@ -97,6 +97,13 @@ namespace DALIA.Tests
             oGst.CreaPeriode(cbTrim, cbAnnee, "2008");
             Assert.Equal(12, cbTrim.Items.Count);
             Assert.Equal("du 1er Janvier au 29 Février (M2)", cbTrim.Items[1]);
+            cbTrim.SelectedIndex = 2;
+            Assert.Equal("3", oGst.RenvoiPer(cbTrim, cbAnnee));
+
+            // a year without a period setting has months, as its list shows
+            cbTrim.Items.Clear();
+            cbAnnee.SelectedIndex = 2;
+            oGst.CreaPeriode(cbTrim, cbAnnee, "2009");
             cbTrim.SelectedIndex = 2;
             Assert.Equal("3", oGst.RenvoiPer(cbTrim, cbAnnee));
         }

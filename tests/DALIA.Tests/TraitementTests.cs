@@ -45,6 +45,7 @@ namespace DALIA.Tests
         }
 
         [Theory]
+        [InlineData("2006", "111", 103)]
         [InlineData("2007", "111", 103)]
         [InlineData("2008", "113", 125)]
         public void PreTtFichier_LeavesOutAndLogsTheStaysOfWrongLengthCountOrNumberOfUnits(string sAnnee, string sVersion, int iPosNbDas)
@@ -170,6 +171,7 @@ public class DATIMRules
             new ImportRss(Outils.Cnx).ImporteFicRSS(Outils.Cnx, sFic, oConf.sDirWks, oConf.sDirFmt, "113");
             oTrt.TrtRSA(sFic, "2008", "3", "1");
             Outils.ImporterKit();
+            new QUATEVIA.API.PP.UTILS.BD.AccesBD(Outils.Cnx).doREQ_ACT("UPDATE LIBCIM10 SET LIBLONG = 'Hypertension \"essentielle\" & <primitive>' WHERE CODE = 'I10'");
 
             oTrt.tt_FeuillExtract(Outils.Cnx, oConf.sDirApp, Regles, oTrt.sFicRSA, "750000001", false, false, false, 1, 1, 2008, 3, 1);
 
@@ -196,6 +198,7 @@ public class DATIMRules
             Assert.Equal(new[] { "DEQP003 :Électrocardiographie", "HHFA016 :Appendicectomie par cœlioscopie", "ZBQK002 :Radiographie du thorax" },
                          xTest.SelectNodes("//ACTE").Cast<XmlNode>().Select(n => n.InnerText));
             Assert.Equal(2, xTest.SelectNodes("/RESTEST/NUMRSS/RUM").Count);
+            Assert.Equal("Hypertension \"essentielle\" & <primitive>", xTest.SelectSingleNode("//DP/@libelle").Value);
             string sRes = oConf.sDirResP1 + "\\res_test1";
             Assert.Equal(new[] { 2, 2, 3 }, new[] { ".fix.txt", ".dia.txt", ".act.txt" }.Select(s => File.ReadAllLines(sRes + s).Length));
             Assert.StartsWith("1111111;01;ADM1111111;15061950;2;05M09V;UM01;", File.ReadAllLines(sRes + ".fix.txt")[0]);

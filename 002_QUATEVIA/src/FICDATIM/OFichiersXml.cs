@@ -77,21 +77,27 @@ namespace FICDATIM
 
             // Ouvre le fichier en écriture.
             wfic = new StreamWriter(fic.FullName, false, System.Text.Encoding.Default);
-            // The declaration must be the first line and the stylesheet instruction must come
-            // before the DALIA root, or browsers will not apply the relative module_datim.xsl.
-            wfic.WriteLine("<?xml version=" + '"' + "1.0" + '"' + " encoding=" + '"' + "ISO-8859-1" + '"' + "?>");
-            wfic.WriteLine("<?xml:stylesheet href=" + '"' + @"..\module_datim.xsl" + '"' + " type=" + '"' + "text/xsl" + '"' + "?>");
-            wfic.WriteLine("<DALIA>");
-            wfic.WriteLine(builder.ToString());
-            // The result dataset, then the Q1 and Q2 scores, are nested inside DALIA after
-            // PARAMTRAIT, so ORes must already hold the results of the run.
-            wfic.Write(ORes.ODSResDatim.GetXml());
-            wfic.WriteLine("<SCORES>");
-            wfic.WriteLine("<Q1>{0}</Q1>", ORes.sScoreQ1);
-            wfic.WriteLine("<Q2>{0}</Q2>", ORes.sScoreQ2);
-            wfic.WriteLine("</SCORES>");
-            wfic.WriteLine("</DALIA>");
-            wfic.Close();
+            try
+            {
+                // The declaration must be the first line and the stylesheet instruction must come
+                // before the DALIA root, or browsers will not apply the relative module_datim.xsl.
+                wfic.WriteLine("<?xml version=" + '"' + "1.0" + '"' + " encoding=" + '"' + System.Text.Encoding.Default.WebName + '"' + "?>");
+                wfic.WriteLine("<?xml:stylesheet href=" + '"' + @"..\module_datim.xsl" + '"' + " type=" + '"' + "text/xsl" + '"' + "?>");
+                wfic.WriteLine("<DALIA>");
+                wfic.WriteLine(builder.ToString());
+                // The result dataset, then the Q1 and Q2 scores, are nested inside DALIA after
+                // PARAMTRAIT, so ORes must already hold the results of the run.
+                wfic.Write(ORes.ODSResDatim.GetXml());
+                wfic.WriteLine("<SCORES>");
+                wfic.WriteLine("<Q1>{0}</Q1>", ORes.sScoreQ1);
+                wfic.WriteLine("<Q2>{0}</Q2>", ORes.sScoreQ2);
+                wfic.WriteLine("</SCORES>");
+                wfic.WriteLine("</DALIA>");
+            }
+            finally
+            {
+                wfic.Close();
+            }
             builder.Remove(0, builder.Length);
         }
         /// <summary>

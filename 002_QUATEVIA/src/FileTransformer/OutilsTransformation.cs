@@ -323,9 +323,20 @@ namespace FileTransformer
 			
 		
 			// initialisation du flux de lecture
-			StreamReader monFlux = new StreamReader(sFichierEntree);
-			StreamWriter monFluxSortie = new StreamWriter(sFichierSortie,false,System.Text.Encoding.Default);
-			StreamWriter monFluxLog = new StreamWriter(sRepertoireLog+"Log.txt",false,System.Text.Encoding.Default);
+			StreamReader monFlux = new StreamReader(sFichierEntree,System.Text.Encoding.Default);
+			StreamWriter monFluxSortie = null, monFluxLog;
+			try
+			{
+				monFluxSortie = new StreamWriter(sFichierSortie,false,System.Text.Encoding.Default);
+				monFluxLog = new StreamWriter(sRepertoireLog+"Log.txt",false,System.Text.Encoding.Default);
+			}
+			catch
+			{
+				// The files already opened are closed before the error goes on.
+				if (monFluxSortie != null) monFluxSortie.Close();
+				monFlux.Close();
+				throw;
+			}
 			try
 			{
 				while((sFLigne = monFlux.ReadLine()) != null)

@@ -58,25 +58,25 @@ namespace REQDATIM {
 
        
         /// <summary>
-        /// Returns the total score of module 1, or an empty string when there are no scores.
+        /// Returns the total score of module 1, or an empty string when it has no score.
         /// </summary>
         public string sScoreQ1 {
             get {
                 int iIdx = 0;
                 // An empty score table returns an empty string rather than a score.
                 if ( ScoreModules.Rows.Count != 0 ) {
-                    while ( ScoreModules.Rows[iIdx]["TYPEQ"].ToString() != "1" ) {
+                    while ( iIdx < ScoreModules.Rows.Count && ScoreModules.Rows[iIdx]["TYPEQ"].ToString() != "1" ) {
                         iIdx++;
                     }
                 } else {
                     return "";
                 }
-                return ScoreModules.Rows[iIdx]["SCORET"].ToString();
+                return iIdx < ScoreModules.Rows.Count ? ScoreModules.Rows[iIdx]["SCORET"].ToString() : "";
             }
         }
 
         /// <summary>
-        /// Returns the total score of module 2, or an empty string when there are no scores.
+        /// Returns the total score of module 2, or an empty string when it has no score.
         /// </summary>
         public string sScoreQ2 {
             get {
@@ -84,14 +84,14 @@ namespace REQDATIM {
                 int iIdx = 0;
 
                 if ( ScoreModules.Rows.Count != 0 ) {
-                    while ( ScoreModules.Rows[iIdx]["TYPEQ"].ToString() != "2" ) {
+                    while ( iIdx < ScoreModules.Rows.Count && ScoreModules.Rows[iIdx]["TYPEQ"].ToString() != "2" ) {
                         iIdx++;
                     }
                 } else {
                     return "";
                 }
 
-                return ScoreModules.Rows[iIdx]["SCORET"].ToString();
+                return iIdx < ScoreModules.Rows.Count ? ScoreModules.Rows[iIdx]["SCORET"].ToString() : "";
             }
 
         }
@@ -339,7 +339,7 @@ namespace REQDATIM {
                             swResFix.WriteLine( "{0}", odrResFix["ENRGT"] );                        
                         }
 
-                        swFmt.WriteLine( "<?xml version=" + '"' + "1.0" + '"' + " encoding=" + '"' + "ISO-8859-1" + '"' + "?>" );
+                        swFmt.WriteLine( "<?xml version=" + '"' + "1.0" + '"' + " encoding=" + '"' + Encoding.Default.WebName + '"' + "?>" );
                         swFmt.WriteLine( "<?xml:stylesheet href=" + '"' + @"..\test_datim.xsl" + '"' + " type=" + '"' + "text/xsl" + '"' + "?>" );
                         swFmt.WriteLine( "<RESTEST>" );
 
@@ -465,8 +465,8 @@ namespace REQDATIM {
                                 swFmt.WriteLine( "<POIDS>{0}</POIDS>", odrResRss["POIDSENT"] );
                                 swFmt.WriteLine( "<NBSEANCE>{0}</NBSEANCE>", odrResRss["NBSEANCE"] );
                                 swFmt.WriteLine( "<IGS2>{0}</IGS2>", odrResRss["IGS2"] );
-                                swFmt.WriteLine( "<DP libelle=\"{0}\">{1}</DP>", odrResRss["LIBDP"], odrResRss["DP"] );
-                                swFmt.WriteLine( "<DR libelle=\"{0}\">{1}</DR>", odrResRss["LIBDR"], odrResRss["DR"] );
+                                swFmt.WriteLine( "<DP libelle=\"{0}\">{1}</DP>", System.Security.SecurityElement.Escape( odrResRss["LIBDP"].ToString() ), odrResRss["DP"] );
+                                swFmt.WriteLine( "<DR libelle=\"{0}\">{1}</DR>", System.Security.SecurityElement.Escape( odrResRss["LIBDR"].ToString() ), odrResRss["DR"] );
 
                             } catch {
 
@@ -475,15 +475,15 @@ namespace REQDATIM {
                                 swFmt.WriteLine( "</RUM>" );
                                 throw;
                             } finally {
-                                odrResLibErrVerr.Close();
+                                if ( odrResLibErrVerr != null ) odrResLibErrVerr.Close();
                                 odcErrVerr.Close();
-                                odrResProv.Close();
+                                if ( odrResProv != null ) odrResProv.Close();
                                 odcProv.Close();
-                                odrResDest.Close();
+                                if ( odrResDest != null ) odrResDest.Close();
                                 odcDest.Close();
-                                odrResModEnt.Close();
+                                if ( odrResModEnt != null ) odrResModEnt.Close();
                                 odcModEnt.Close();
-                                odrResModSor.Close();
+                                if ( odrResModSor != null ) odrResModSor.Close();
                                 odcModSor.Close();
                             }
                             
@@ -508,7 +508,7 @@ namespace REQDATIM {
                                 swFmt.WriteLine( "</RUM>" );
                                 throw;
                             } finally {
-                                odrResDas.Close();
+                                if ( odrResDas != null ) odrResDas.Close();
                                 odcDas.Close();
                             }
                             
@@ -527,7 +527,7 @@ namespace REQDATIM {
                                 swFmt.WriteLine( "</RUM>" );
                                 throw;
                             } finally {
-                                odrResAct.Close();
+                                if ( odrResAct != null ) odrResAct.Close();
                                 odcAct.Close();
                             }
                             
@@ -541,10 +541,10 @@ namespace REQDATIM {
                         throw;
 
                     } finally {
-                        odrResFix.Close();
+                        if ( odrResFix != null ) odrResFix.Close();
                         odcFix.Close();
                         odcResRss.Close();
-                        odrResRss.Close();
+                        if ( odrResRss != null ) odrResRss.Close();
 
                         // This closes the last open NUMRSS: the one from the final stay, or the
                         // empty one written when there were no rows.
@@ -566,7 +566,7 @@ namespace REQDATIM {
                 MessageBox.Show( er.Message );
                 throw new Exception( "Problème lors de la constituton des fichiers de résultats" );
             } finally {
-                odrTest.Close();
+                if ( odrTest != null ) odrTest.Close();
                 odcmTest.Dispose();
                 odcmAct.Dispose();
                 odcmDas.Dispose();

@@ -74,9 +74,7 @@ namespace configuration
 			}
 			catch (Exception ex)
 			{
-				// Only the inner exception of the caught error is kept, not the caught error
-				// itself.
-				throw new commun.OException("Initialisation des périodes de traitement interrompue" + Environment.NewLine + ex.Message, ex.InnerException);
+				throw new commun.OException("Initialisation des périodes de traitement interrompue" + Environment.NewLine + ex.Message, ex);
 			}
 		}
 		/// <summary>
@@ -164,15 +162,22 @@ namespace configuration
 		{
 			string sTxt = OPeriode.Text;
 			int iValeurPer = 0;
+			// The period length falls back to one month as in CreaPeriode, so the value matches
+			// the entries shown.
+			string sPeriode = RecupPer(RenvoiAnnee(OAnnee));
+			if (sPeriode != "6" && sPeriode != "3" && sPeriode != "1") 
+			{
+				sPeriode = "1";
+			}
 			// The period value is the position times the period length, e.g. the second entry with
 			// 3-month periods gives 6.
 			if (sTxt.Trim() != string.Empty && OPeriode.Items.Contains(sTxt))
 			{
-				iValeurPer = (OPeriode.Items.IndexOf(sTxt) + 1) * Convert.ToInt32(RecupPer(RenvoiAnnee(OAnnee)));
+				iValeurPer = (OPeriode.Items.IndexOf(sTxt) + 1) * Convert.ToInt32(sPeriode);
 			}
 			else 
 			{
-				iValeurPer = (OPeriode.SelectedIndex + 1) * Convert.ToInt32(RecupPer(RenvoiAnnee(OAnnee)));
+				iValeurPer = (OPeriode.SelectedIndex + 1) * Convert.ToInt32(sPeriode);
 			}
 			// Yields 1 when nothing is selected and the text matches no item (index -1 gives a
 			// negative product).

@@ -254,10 +254,21 @@ namespace dalia
 		{
 			// gere le fichier source
 			StreamReader oSrs = new StreamReader(sFicRSF, Encoding.Default);
-			// gere le fichier cible
-			StreamWriter oSws = new StreamWriter(FicRSFTmp, false, Encoding.Default);
-			// gestion du fichier log
-			StreamWriter oLws = new StreamWriter(sLogRsfPreTT, false, Encoding.Default);
+			StreamWriter oSws = null, oLws;
+			try
+			{
+				// gere le fichier cible
+				oSws = new StreamWriter(FicRSFTmp, false, Encoding.Default);
+				// gestion du fichier log
+				oLws = new StreamWriter(sLogRsfPreTT, false, Encoding.Default);
+			}
+			catch
+			{
+				// The files already opened are closed before the error goes on.
+				if (oSws != null) oSws.Close();
+				oSrs.Close();
+				throw;
+			}
 			string sLigne = string.Empty;
 			// prevoir une variable pour compter les lignes entete
 			// le probleme vient du fait que l'on lit un fichier en mode texte

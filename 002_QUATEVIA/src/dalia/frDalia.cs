@@ -1309,7 +1309,7 @@ namespace dalia
                 }
                                
 				// chargement des fichiers individualises pour traitement
-				if (this.sAnnee == "2007")
+				if (this.sAnnee == "2006" || this.sAnnee == "2007")
 				{
 					OImp.ImporteFicRSS(this.OFic.ORes.sConnexion,this.sFicRSS,this.OConf.sDirWks, this.OConf.sDirFmt, "111");
 				}
@@ -1787,9 +1787,9 @@ namespace dalia
             else
             {
                 // 9 characters are read from offset 15, so the second line must be at least 24
-                // characters long or Substring throws.
-                this.Finess = lig.Substring(frDalia.FINESS, frDalia.TAIL_FINESS);
+                // characters long or Substring throws, once the file is closed.
                 ficRSS.Close();
+                this.Finess = lig.Substring(frDalia.FINESS, frDalia.TAIL_FINESS);
                 return true;
             }
         }
@@ -1855,7 +1855,7 @@ namespace dalia
                 string ligne = Osr.ReadLine();
 
                 // on gere les cas des fichiers USI type "B21" qui n'ont pas leur entete sur 9 caracteres
-                if ((ligne.Trim() != "") && (ligne.Trim().Length > 59))
+                if ((ligne != null) && (ligne.Trim() != "") && (ligne.Trim().Length > 59))
                 {
                     Osw.WriteLine(ligne);
                 }
@@ -1866,9 +1866,9 @@ namespace dalia
             }
             catch
             {
-                // On a read error the path is still returned, and the copy may then be partial.
-                // The finally block closes both streams first.
-                return OfileNew.FullName;
+                // A read error stops the treatment rather than passing on a partial copy. The
+                // finally block closes both streams first.
+                throw;
             }
             finally
             {
@@ -1969,7 +1969,7 @@ namespace dalia
                     }
 
                     // ---controle de la longueur de la ligne D'entete
-                    while (ligCurr.Trim().Length < 59)
+                    while (ligCurr != null && ligCurr.Trim().Length < 59)
                     {
                         // Leading lines shorter than 59 trimmed characters are skipped as headers.
                         ligCurr = ficSejOri.ReadLine();
@@ -2019,9 +2019,9 @@ namespace dalia
 
                                     iNbRss++;
                                     RUM = ligCurr.Substring(27, iLongCleRUM);
-                                    // The 20 characters after the key are kept only to identify
-                                    // the entry in the error log.
-                                    cleRum = ligCurr.Substring(27 + iLongCleRUM, 20);
+                                    // The 20 characters after the key (fewer on a short line) are
+                                    // kept only to identify the entry in the error log.
+                                    cleRum = ligCurr.Substring(27 + iLongCleRUM, Math.Min(20, ligCurr.Length - 27 - iLongCleRUM));
                                 }
                                 else
                                 {
@@ -2029,10 +2029,10 @@ namespace dalia
                                 }
 
                                 // on controle la longueur de la ligne du séjour
-                                if ((sIdentSegt == "011") && (ligCurr.Length >= 80) && (this.sAnnee == "2007"))
+                                if ((sIdentSegt == "011") && (ligCurr.Length >= 80) && (this.sAnnee == "2006" || this.sAnnee == "2007"))
                                 {
                                     // controle du #DPV et ACTE pour determiner longu erreur#
-                                    if (VerifIsNumber(ligCurr.Substring(iDpv, 2)) && VerifIsNumber(ligCurr.Substring(iActe, 2)))
+                                    if ((ligCurr.Length >= iLigSej + 2) && VerifIsNumber(ligCurr.Substring(iDpv, 2)) && VerifIsNumber(ligCurr.Substring(iActe, 2)) && VerifIsNumber(ligCurr.Substring(iLigSej, 2)))
                                     {
                                         // calcul selon 1 séjour 8 car + 1 DPV 8 car + 1 acte 13 CAR
                                         iNbDPV = Convert.ToInt32(ligCurr.Substring(iDpv, 2));
@@ -2056,7 +2056,7 @@ namespace dalia
                                 else if ((sIdentSegt == "013") && (ligCurr.Length >= 80) && (this.sAnnee == "2008"))
                                 {
                                     // controle du #DPV et ACTE pour determiner longueur erreur#
-                                    if (VerifIsNumber(ligCurr.Substring(iDpv, 2)) && VerifIsNumber(ligCurr.Substring(iActe, 2)))
+                                    if ((ligCurr.Length >= iLigSej + 2) && VerifIsNumber(ligCurr.Substring(iDpv, 2)) && VerifIsNumber(ligCurr.Substring(iActe, 2)) && VerifIsNumber(ligCurr.Substring(iLigSej, 2)))
                                     {
                                         // calcul selon 1 séjour 8 car + 1 DPV 8 car + 1 acte 13 CAR
                                         iNbDPV = Convert.ToInt32(ligCurr.Substring(iDpv, 2));
@@ -2355,8 +2355,8 @@ namespace dalia
         /// </summary>
         private void mniFicAno_Click(object sender, System.EventArgs e)
         {
-            // The dialog is created before the status check so the finally block can always close
-            // it.
+            // The dialog is created before the status check so the finally block can always dispose
+            // of it.
             frFicParam OFicPar = new frFicParam(this.sStatut);
             try 
             {
@@ -2399,7 +2399,7 @@ namespace dalia
             }
             finally
             {
-                OFicPar.Close();
+                OFicPar.Dispose();
             }
         }
        

@@ -287,9 +287,15 @@ namespace QUATEVIA.API.PP.DATIM.RSA {
 			}
 
 			// These constructors run outside the try, so an unopenable input or output throws to
-			// the caller instead of returning a code.
+			// the caller instead of returning a code; the input is closed first when the output fails.
 			StreamReader srRsa = new StreamReader(sNomFicRSA,Encoding.Default);
-			StreamWriter swRttRsa = new StreamWriter(sRepOut + @"\rsa_rtt.txt",false,Encoding.Default);
+			StreamWriter swRttRsa;
+			try {
+				swRttRsa = new StreamWriter(sRepOut + @"\rsa_rtt.txt",false,Encoding.Default);
+			} catch {
+				srRsa.Close();
+				throw;
+			}
 
 			string sLigFic;
 			StringBuilder sbLigOut = new StringBuilder("");

@@ -6,9 +6,9 @@ namespace QUATEVIA.API.PP.MCO.DATIM
 {
     public class DATIMEngine
     {
-        static string sConxString;
-        static string sTypEtab;
-        static string sLocTypEtab;
+        string sConxString;
+        string sTypEtab;
+        string sLocTypEtab;
 
         public DATIMEngine(string sCnxStr_DATIM, int iTypEtab)
 		{
@@ -30,11 +30,11 @@ namespace QUATEVIA.API.PP.MCO.DATIM
             string sCatEtab = Convert.ToString(oAccesBD.doREQ_SEL(sREQ));
             if (sCatEtab != "2")
             {
-                DATIMEngine.sLocTypEtab  = "0";
+                sLocTypEtab = "0";
             }
             else
             {
-                DATIMEngine.sLocTypEtab = sTypEtab;
+                sLocTypEtab = sTypEtab;
             }
 
             sREQ = "INSERT INTO T_RESULDATIM(TEST,VALEUR) SELECT " + iNotest.ToString() + "," + sRes;
@@ -56,11 +56,11 @@ namespace QUATEVIA.API.PP.MCO.DATIM
             string sCatEtab = Convert.ToString(oAccesBD.doREQ_SEL(sREQ));
             if (sCatEtab != "2")
             {
-                DATIMEngine.sLocTypEtab = "0";
+                sLocTypEtab = "0";
             }
             else
             {
-                DATIMEngine.sLocTypEtab = sTypEtab;
+                sLocTypEtab = sTypEtab;
             }
 
             sREQ = "INSERT INTO T_RESULDATIM(TEST,VALEUR) SELECT " + iNotest.ToString() + "," + sRes;

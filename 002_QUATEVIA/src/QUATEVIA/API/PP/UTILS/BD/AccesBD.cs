@@ -11,9 +11,9 @@ namespace QUATEVIA.API.PP.UTILS.BD
     {
         #region proprietes de la classe
         /// <summary>
-        /// Static: each new AccesBD replaces the connection string for all existing instances.
+        /// The connection string of this instance.
         /// </summary>
-        private static string sConnectionBase;
+        private string sConnectionBase;
         #endregion
         #region constructeur
         /// <summary>
@@ -140,7 +140,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
                     sRequete = "SELECT * INTO " + sNomTable + " FROM [Text;Database=" + ofic.DirectoryName + ";HDR=no;FMT=Delimited].[" + ofic.Name + "]";
                     break;
                 case 2:
-                    sRequete = "SELECT * INTO " + sNomTable + " FROM OPENROWSET('Microsoft.Jet.OLEDB.4.0','Text;Database=" + ofic.DirectoryName + ";','SELECT * FROM " + sNomFichier + "')";
+                    sRequete = "SELECT * INTO " + sNomTable + " FROM OPENROWSET('Microsoft.Jet.OLEDB.4.0','Text;Database=" + ofic.DirectoryName + ";','SELECT * FROM " + ofic.Name + "')";
                     break;
                 default:
                     return false;
