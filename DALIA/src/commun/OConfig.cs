@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace commun
 {
 	/// <summary>
-	/// Summary description for Oconfig.
+	/// Summary description for OConfig.
 	/// </summary>
 	public class OConfig
 	{
