@@ -2310,7 +2310,7 @@ namespace dalia
                 if (iTrim-- == 0)
                 {
                     iAnn--;
-                    iTrim = 12 / Convert.ToInt32(this.OGstCurr.RecupPer(iAnn.ToString()));
+                    iTrim = configuration.format.OFmtInterface.Mois.Length / Convert.ToInt32(this.OGstCurr.RecupPer(iAnn.ToString()));
                 }
 
             } while (!File.Exists(this.OConf.sDirRef + "\\" + sRes));

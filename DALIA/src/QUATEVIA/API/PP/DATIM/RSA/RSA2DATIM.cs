@@ -306,7 +306,7 @@ namespace QUATEVIA.API.PP.DATIM.RSA {
           
 					// Récupérer la ligne du fichier d'entrée
 					//
-					switch (sLigFic.Substring(9,3)) {
+					switch (sLigFic.Substring(POS_VER,LG_VER)) {
 						// Lines of these versions are already in the target format and pass
 						// through unchanged.
 						case "209" :
@@ -319,13 +319,13 @@ namespace QUATEVIA.API.PP.DATIM.RSA {
 						case "212" :
 							// Here only the unit blocks are dropped; everything after them is kept
 							// whole, with no per-record trimming.
-							sbLigOut.Append(sLigFic.Substring(0,150));
+							sbLigOut.Append(sLigFic.Substring(0,LG_RSA_FIX));
 							try {
-								iNbUM = Convert.ToInt32(sLigFic.Substring(POS_NB_RUM, 2));
+								iNbUM = Convert.ToInt32(sLigFic.Substring(POS_NB_RUM, LG_NB_RUM));
 							} catch {
 								iNbUM = 0;
 							}
-							sbLigOut.Append(sLigFic.Substring(150 + (iNbUM * 10)));
+							sbLigOut.Append(sLigFic.Substring(LG_RSA_FIX + (iNbUM * LG_INFO_UM)));
 							break;
 						case "213" :
 							sbLigOut.Append(tt_RSA_213(sLigFic));
