@@ -43,9 +43,7 @@ namespace CS_Script
             }
 
             object o = cr.CompiledAssembly.CreateInstance("DATIMRules");
-            Type tMain = o.GetType();
-
-            MethodInfo m = tMain.GetMethod("Main");
+            MethodInfo m = o.GetType().GetMethod("Main");
             m.Invoke(o, new object[] { ConnectionString, iTypEtab, bAbsSSR, bAbsLS, bAbsPSY });
             if (File.Exists("CS-Script-Tmp-Junk")) File.Delete("CS-Script-Tmp-Junk");
             return true;

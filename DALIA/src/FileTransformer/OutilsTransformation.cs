@@ -165,7 +165,7 @@ namespace FileTransformer
 		{
 			if(!Directory.Exists(sRepertoire))
 			{
-				DirectoryInfo oLog = Directory.CreateDirectory(sRepertoire);
+				Directory.CreateDirectory(sRepertoire);
 			}
 			return true;
 		} // eof bCreeRepertoire
@@ -414,7 +414,7 @@ namespace FileTransformer
 											if(bBonneLigne)
 											{
 												monFluxLog.WriteLine("[ERREUR][Ligne n°" + iNbLues.ToString() + "][" + 
-													tTableauTransformation[i,1].ToString() + "][" + sFLigne + "]");
+													tTableauTransformation[i,1] + "][" + sFLigne + "]");
 											}
 											// Any failing field marks the whole run as failed, but
 											// processing still continues through the rest of the

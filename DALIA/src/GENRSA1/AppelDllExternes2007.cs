@@ -36,8 +36,7 @@ namespace GENRSA1
             try
             {
                 // The native return code is passed back unchanged for the caller to interpret.
-                int retour = genrsa(ficEntree, ficSortie, chainage, ficDiff, ficLog, dirTab, ficUM, statut, verGenrsa, ficTra);
-                return retour;
+                return genrsa(ficEntree, ficSortie, chainage, ficDiff, ficLog, dirTab, ficUM, statut, verGenrsa, ficTra);
             }
             catch(Exception ex)
             {

@@ -33,8 +33,7 @@ namespace GENRSA1
             // exception are dropped.
             try
             {
-                int retour = genrsa(ficEntree, ficSortie, chainage, ficDiff, ficLog, dirTab, ficUM, statut, verGenrsa, ficTra);
-                return retour;
+                return genrsa(ficEntree, ficSortie, chainage, ficDiff, ficLog, dirTab, ficUM, statut, verGenrsa, ficTra);
             }
             catch(Exception ex)
             {

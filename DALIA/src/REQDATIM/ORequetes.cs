@@ -33,8 +33,7 @@ namespace REQDATIM {
             AccesBD AbdConnexion = new AccesBD( sConnexion );
             // Single quotes are doubled so a value containing an apostrophe stays inside the SQL
             // literal. A null value is compared as an empty string.
-            DataTable DtRes = AbdConnexion.doREQ_SEL_DT( "SELECT * FROM REF_TYPE_ETAB WHERE TYPE = '" + ( sStat ?? "" ).Replace( "'", "''" ) + "'", "REFTYP" );
-            return DtRes;
+            return AbdConnexion.doREQ_SEL_DT( "SELECT * FROM REF_TYPE_ETAB WHERE TYPE = '" + ( sStat ?? "" ).Replace( "'", "''" ) + "'", "REFTYP" );
         }
 
         /// <summary>
@@ -150,7 +149,7 @@ namespace REQDATIM {
             try {
                 // The LEFT JOIN keeps tests with no flagged records, and NBRSA is null for those.
                 // The join to REF_LIB_TEST drops any test that has no label.
-                DataSet DsResTraitement = AbdConnexion.doREQ_SEL_DS( @"SELECT RES2.TEST, REF_LIB_TEST.LIBTEST, RES2.NBRSA, REF_LIB_TEST.TYPEQ,RES2.VALEUR,RES2.SCORE,RES2.ALERTE,RES2.STD,RES2.MOY
+                return AbdConnexion.doREQ_SEL_DS( @"SELECT RES2.TEST, REF_LIB_TEST.LIBTEST, RES2.NBRSA, REF_LIB_TEST.TYPEQ,RES2.VALEUR,RES2.SCORE,RES2.ALERTE,RES2.STD,RES2.MOY
                                                                         FROM(SELECT DAT.TEST, RES.NBRSA, DAT.VALEUR,DAT.SCORE,DAT.ALERTE,DAT.STD,DAT.MOY 
                                                                         FROM	(SELECT T_RESULDATIM2.CATETAB,T_RESULDATIM2.TEST,T_RESULDATIM2.VALEUR,T_RESULDATIM2.SCORE,T_RESULDATIM2.ALERTE,T_RESULDATIM2.STD,T_RESULDATIM2.MOY 
                                                                         FROM T_RESULDATIM2) AS DAT 
@@ -161,7 +160,6 @@ namespace REQDATIM {
                                                                         on RES.NOTEST=DAT.TEST) AS RES2, REF_LIB_TEST
                                                                         WHERE REF_LIB_TEST.TEST =RES2.TEST 
                                                                         ORDER BY RES2.TEST", "RESDATIM" );
-                return DsResTraitement;
             } catch ( Exception err ) {
                 throw new Exception( err.Message, err.InnerException );
             } finally {
@@ -179,9 +177,8 @@ namespace REQDATIM {
             try {
                 // Sums the test scores for each module type, rounded to six decimals. Tests
                 // without a label in REF_LIB_TEST are not counted.
-                DataTable DtScoreTot = AbdConnexion.doREQ_SEL_DT( "SELECT TYPEQ, ROUND(SUM(SCORE),6) AS SCORET " +
+                return AbdConnexion.doREQ_SEL_DT( "SELECT TYPEQ, ROUND(SUM(SCORE),6) AS SCORET " +
                                                                      " FROM T_RESULDATIM, REF_LIB_TEST WHERE REF_LIB_TEST.TEST= T_RESULDATIM.TEST GROUP BY TYPEQ", "SCORETOT" );
-                return DtScoreTot;
             } catch ( Exception err ) {
                 throw new Exception( err.Message, err.InnerException );
             } finally {

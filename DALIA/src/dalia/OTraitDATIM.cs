@@ -95,8 +95,7 @@ public OTraitDATIM(FICDATIM.OFichiersXml OFicCurr)
 		// The external call is given an empty unit file. The finally block deletes it whether or
 		// not the call succeeds.
 		string sFicUm = OFicDATIM.OConfigur.sDirWks+@"\"+"sFicUm.txt";
-		FileStream stream = File.Create(sFicUm);
-		stream.Close();
+		File.Create(sFicUm).Close();
 		try
 		{
 		  FicRSS = sFicEntree;
@@ -131,8 +130,7 @@ public OTraitDATIM(FICDATIM.OFichiersXml OFicCurr)
 	
 		int iRetour=0;
 		string sFicUm = OFicDATIM.OConfigur.sDirWks+@"\"+"sFicUm.txt";
-		FileStream stream = File.Create(sFicUm);
-		stream.Close();
+		File.Create(sFicUm).Close();
 		try
 		{
 			FicRSS = sFicEntree;

@@ -1743,15 +1743,13 @@ namespace dalia
             int istatut = Convert.ToInt32(this.sStatut);
             int iTypEtab = Convert.ToInt32(this.sTypeEtab);
 
-            string path = this.OTrt.sFicRSA;
-
             // This flag is always passed as 1.
             int iTraitEipPub = 1;
 
             this.OTrt.tt_FeuillExtract(this.ORefCurr.ConnectionString,
                                     this.OConf.sDirApp,
                                     this.sTestDatim,
-                                    path,
+                                    this.OTrt.sFicRSA,
                                     this.sFiness,
                                     this.ServSSR,
                                     this.ServLongSej,
@@ -2287,7 +2285,6 @@ namespace dalia
             // name exists in sDirRef.
             do
             {
-                sRes = String.Empty;
                 sRes = "ref";
 
                 if (sStat == "1")

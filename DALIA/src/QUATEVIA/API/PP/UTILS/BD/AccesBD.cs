@@ -58,8 +58,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
             {
                 da.Fill(ds, sNomTable);
                 // Returns null if no table of that name was filled.
-                DataTable dt = ds.Tables[sNomTable];
-                return dt;
+                return ds.Tables[sNomTable];
             }
             finally
             {
