@@ -1179,11 +1179,11 @@ namespace dalia
         {
             // The mutex is created before the form so its name marks a running instance. The form
             // is still built even when another instance holds it.
-            bool res;
-            const string guid = "UNE CHAINE QUELCONQUE ET UNIQUE DE DALIA";
-            // res is true only when this process now owns the named mutex. Only in that case does
-            // the form run and the mutex get released.
-            Mutex mutex = new Mutex(true, guid, out res);
+            bool bPremiereInstance;
+            const string sNomMutex = "UNE CHAINE QUELCONQUE ET UNIQUE DE DALIA";
+            // bPremiereInstance is true only when this process now owns the named mutex. Only in
+            // that case does the form run and the mutex get released.
+            Mutex mutex = new Mutex(true, sNomMutex, out bPremiereInstance);
 
             frDalia flgDalia;
 
@@ -1200,7 +1200,7 @@ namespace dalia
             }
 
             //verification si une instance de l'appli est already Run
-            if (res)
+            if (bPremiereInstance)
             {
                 Application.Run(flgDalia);
                 // ReleaseMutex is reached only after Application.Run returns, that is, once the
@@ -1223,7 +1223,7 @@ namespace dalia
 			int typLog;
 			string typName = String.Empty;
 			// Both helpers point to the same database the reference kit and the RSS imports use.
-			AccesBD ceci = new AccesBD(this.OFic.ORes.sConnexion) ;
+			AccesBD OAccesBD = new AccesBD(this.OFic.ORes.sConnexion) ;
 			ImportRss OImp = new ImportRss(OFic.ORes.sConnexion);
 
 			try
@@ -1362,39 +1362,39 @@ namespace dalia
                 this.OConf.RefreshRes();
 
                 //creation des index
-                ceci.doREQ_ACT("CREATE INDEX IDXCIM ON LIBCIM10(CODE) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXCCCAM ON LIBCCAM(CODE) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXGHM ON LIBGHMFG(CODE) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXDP ON T_RSS(DP) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXDR ON T_RSS(DR) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXGRP ON T_RSS(GROUPAGE) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXCODACT ON T_RSS_ACT(CODE) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXCODDIA ON T_RSS_DIA(CODE) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXINDRSA ON T_RSA(INDRSA) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXNOBS1 ON RES_RSA_ELUS(NOBS) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXCLE ON T_TRA(CLERSA) WITH IGNORE NULL");
-                ceci.doREQ_ACT("CREATE INDEX IDXNUM ON T_TRA(NUMRSS) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXCIM ON LIBCIM10(CODE) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXCCCAM ON LIBCCAM(CODE) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXGHM ON LIBGHMFG(CODE) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXDP ON T_RSS(DP) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXDR ON T_RSS(DR) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXGRP ON T_RSS(GROUPAGE) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXCODACT ON T_RSS_ACT(CODE) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXCODDIA ON T_RSS_DIA(CODE) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXINDRSA ON T_RSA(INDRSA) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXNOBS1 ON RES_RSA_ELUS(NOBS) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXCLE ON T_TRA(CLERSA) WITH IGNORE NULL");
+                OAccesBD.doREQ_ACT("CREATE INDEX IDXNUM ON T_TRA(NUMRSS) WITH IGNORE NULL");
 
                 //mis a jour des champs renseignée
-                ceci.doREQ_ACT("UPDATE T_RSS SET DP='      ' WHERE DP IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET DR='      ' WHERE DR IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET GROUPAGE= '      ' WHERE GROUPAGE IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET NUMRSS= '       ' WHERE NUMRSS IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET NUMADMIN= '                    ' WHERE NUMADMIN IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET DATENAISS= '        ' WHERE DATENAISS IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET SEXE= ' ' WHERE SEXE IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET UM= '    ' WHERE UM IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET DATENT= '        ' WHERE DATENT IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET MODENT = ' ' WHERE MODENT IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET PROV= ' ' WHERE PROV IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET DATSOR= ' ' WHERE DATSOR IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET MODSOR= ' ' WHERE MODSOR IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET DEST= ' ' WHERE DEST IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET POIDSENT= '    ' WHERE POIDSENT IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET NBSEANCE= '  ' WHERE NBSEANCE IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET NBDAS= '  ' WHERE NBDAS IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET NBACT= '  ' WHERE NBACT IS NULL");
-                ceci.doREQ_ACT("UPDATE T_RSS SET IGS2 = '   ' WHERE IGS2 IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET DP='      ' WHERE DP IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET DR='      ' WHERE DR IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET GROUPAGE= '      ' WHERE GROUPAGE IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET NUMRSS= '       ' WHERE NUMRSS IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET NUMADMIN= '                    ' WHERE NUMADMIN IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET DATENAISS= '        ' WHERE DATENAISS IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET SEXE= ' ' WHERE SEXE IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET UM= '    ' WHERE UM IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET DATENT= '        ' WHERE DATENT IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET MODENT = ' ' WHERE MODENT IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET PROV= ' ' WHERE PROV IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET DATSOR= ' ' WHERE DATSOR IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET MODSOR= ' ' WHERE MODSOR IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET DEST= ' ' WHERE DEST IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET POIDSENT= '    ' WHERE POIDSENT IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET NBSEANCE= '  ' WHERE NBSEANCE IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET NBDAS= '  ' WHERE NBDAS IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET NBACT= '  ' WHERE NBACT IS NULL");
+                OAccesBD.doREQ_ACT("UPDATE T_RSS SET IGS2 = '   ' WHERE IGS2 IS NULL");
 
                 // The report uses the label of the selected type, not its value.
                 this.OFic.CreaFicResulDatim(this.sFiness, this.sTrimLib, this.sAnnee, this.cbCatEtab.GetItemText(cbCatEtab.SelectedItem), this.bServSSR, this.bServLongSej, this.bServPsy);
@@ -1890,10 +1890,10 @@ namespace dalia
             // The input is opened twice. The first reader finds the faulty stays, and the second
             // copies only the others once the error list is complete.
             StreamReader ficSejOri = new StreamReader(sNomFicEnt, System.Text.Encoding.Default);
-            StreamReader tabsrc = new StreamReader(sNomFicEnt, System.Text.Encoding.Default);
+            StreamReader ficSejRelu = new StreamReader(sNomFicEnt, System.Text.Encoding.Default);
 
-            StreamWriter tabsrc2 = new StreamWriter(sFicRssOut, false, System.Text.Encoding.Default);
-            StreamWriter fic = new StreamWriter(this.sLogFmtErr, false, System.Text.Encoding.Default);
+            StreamWriter ficSejRetenus = new StreamWriter(sFicRssOut, false, System.Text.Encoding.Default);
+            StreamWriter ficLogErr = new StreamWriter(this.sLogFmtErr, false, System.Text.Encoding.Default);
 
             string cleRum = String.Empty;
             string RUM = String.Empty, RUMPrec = String.Empty;
@@ -2007,7 +2007,7 @@ namespace dalia
                                         // 25, a 26th line puts that key in the list.
                                         if (nbLigSej > iStDeb_nbRUMValid)
                                         {
-                                            fic.WriteLine(String.Concat(new string[] { "[NB RUM INCORRECT]   ;", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
+                                            ficLogErr.WriteLine(String.Concat(new string[] { "[NB RUM INCORRECT]   ;", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
                                             alNumRssErr.Add(RUM);
                                             iCpt3++;
                                         }
@@ -2039,14 +2039,14 @@ namespace dalia
 
                                         if (ligCurr.Length != (iEnTete_Ok + (OlSej_Ok * iNbDPV) + (OlSej_Ok * iNbACT) + (OlCle_Ok * iNbGrGHS)))
                                         {
-                                            fic.WriteLine(String.Concat(new string[] { "[LONGUEUR INCORRECTE];", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
+                                            ficLogErr.WriteLine(String.Concat(new string[] { "[LONGUEUR INCORRECTE];", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
                                             alNumRssErr.Add(RUM);
                                             iCpt2++;
                                         }
                                     }
                                     else
                                     {
-                                        fic.WriteLine(String.Concat(new string[] { "[LONGUEUR INCORRECTE];", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
+                                        ficLogErr.WriteLine(String.Concat(new string[] { "[LONGUEUR INCORRECTE];", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
                                         alNumRssErr.Add(RUM);
                                         iCpt2++;
                                     }
@@ -2063,21 +2063,21 @@ namespace dalia
 
                                         if (ligCurr.Length != (iEnTete_Ok + (OlSej_Ok * iNbDPV) + (OlSej_Ok * iNbACT) + (OlCle_Ok * iNbGrGHS)))
                                         {
-                                            fic.WriteLine(String.Concat(new string[] { "[LONGUEUR INCORRECTE];", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
+                                            ficLogErr.WriteLine(String.Concat(new string[] { "[LONGUEUR INCORRECTE];", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
                                             alNumRssErr.Add(RUM);
                                             iCpt2++;
                                         }
                                     }
                                     else
                                     {
-                                        fic.WriteLine(String.Concat(new string[] { "[LONGUEUR INCORRECTE];", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
+                                        ficLogErr.WriteLine(String.Concat(new string[] { "[LONGUEUR INCORRECTE];", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
                                         alNumRssErr.Add(RUM);
                                         iCpt2++;
                                     }
                                 }
                                 else
                                 {
-                                    fic.WriteLine(String.Concat(new string[] { "[FORMAT INCORRECT]   ;", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
+                                    ficLogErr.WriteLine(String.Concat(new string[] { "[FORMAT INCORRECT]   ;", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
                                     alNumRssErr.Add(RUM);
                                     iCpt1++;
                                 }
@@ -2085,7 +2085,7 @@ namespace dalia
                             }
                             else
                             {
-                                fic.WriteLine("[LONGUEUR INCORRECTE < 33 caractères];" + ligCurr + ";;");
+                                ficLogErr.WriteLine("[LONGUEUR INCORRECTE < 33 caractères];" + ligCurr + ";;");
                                 iCpt2++;
                             }
                         }
@@ -2096,20 +2096,20 @@ namespace dalia
                     // cas du dernier séjour lu du fichier !!
                     if (nbLigSej > iStDeb_nbRUMValid)
                     {
-                        fic.WriteLine(String.Concat(new string[] { "[NB RUM INCORRECT]   ;", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
+                        ficLogErr.WriteLine(String.Concat(new string[] { "[NB RUM INCORRECT]   ;", RUM, ";", nbLigSej.ToString("000"), ";", cleRum }));
                         alNumRssErr.Add(RUM);
                         iCpt3++;
                     }
                 }
 
                 // on deplace tous les datas valides dans le fichier cleaned
-                while ((ligCurr = tabsrc.ReadLine()) != null)
+                while ((ligCurr = ficSejRelu.ReadLine()) != null)
                 {
                     // Lines too short to hold a key are dropped, along with every line whose key
                     // is in the error list. One faulty line excludes every line of its RUM.
                     if ((ligCurr.Length >= 27 + iLongCleRUM) && !alNumRssErr.Contains(ligCurr.Substring(27, iLongCleRUM)))
                     {
-                        tabsrc2.WriteLine(ligCurr);
+                        ficSejRetenus.WriteLine(ligCurr);
                     }
                 }
 
@@ -2126,9 +2126,9 @@ namespace dalia
             finally
             {
                 ficSejOri.Close();
-                tabsrc.Close();
-                tabsrc2.Close();
-                fic.Close();
+                ficSejRelu.Close();
+                ficSejRetenus.Close();
+                ficLogErr.Close();
             }
 
             return sFicRssOut;
@@ -2165,33 +2165,33 @@ namespace dalia
         /// <param name="iCptLues"> nb sej lus</param>
 		private void CreaLogFmt(int iCptErr1, int iCptErr2, int iCptErr3, int iCptLues)
 		{
-			StreamWriter fichirssfmt2 = new StreamWriter(this.sLogFmt, false,Encoding.Default);
+			StreamWriter ficLogFmt = new StreamWriter(this.sLogFmt, false,Encoding.Default);
             
             try
             {
-			    	fichirssfmt2.WriteLine("------------------------------------------------------------------------");
-			    	fichirssfmt2.WriteLine("\t\t\tCONTROLE PRELIMINAIRE DES RSS");
-			    	fichirssfmt2.WriteLine();	
-			    	fichirssfmt2.WriteLine("  Date du traitement: {0}",DateTime.Now.ToString());
-			    	fichirssfmt2.WriteLine("------------------------------------------------------------------------");
-			    	fichirssfmt2.WriteLine();
+			    	ficLogFmt.WriteLine("------------------------------------------------------------------------");
+			    	ficLogFmt.WriteLine("\t\t\tCONTROLE PRELIMINAIRE DES RSS");
+			    	ficLogFmt.WriteLine();	
+			    	ficLogFmt.WriteLine("  Date du traitement: {0}",DateTime.Now.ToString());
+			    	ficLogFmt.WriteLine("------------------------------------------------------------------------");
+			    	ficLogFmt.WriteLine();
 			    	// "NB RUM ERRONES" is the sum of the three counters. Lines under 53 characters
 			    	// are counted there even though they have no RUM key.
 			    	int iCptGlo = iCptErr1 + iCptErr2 + iCptErr3;
-			    	fichirssfmt2.WriteLine("NB SEJOURS LUS : {0}", iCptLues);
-                    fichirssfmt2.WriteLine("NB RUM ERRONES : {0}", iCptGlo);
-			    	fichirssfmt2.WriteLine("  REPARTITION DES ERREURS");
-			    	fichirssfmt2.WriteLine();	
-			    	fichirssfmt2.WriteLine("   - [LONGUEUR INCORRECTE] : {0}",iCptErr2);
-			    	fichirssfmt2.WriteLine("   - [FORMAT INCORRECT]    : {0}",iCptErr1);
-			    	fichirssfmt2.WriteLine("   - [NB RUM INCORRECT]    : {0}",iCptErr3);
+			    	ficLogFmt.WriteLine("NB SEJOURS LUS : {0}", iCptLues);
+                    ficLogFmt.WriteLine("NB RUM ERRONES : {0}", iCptGlo);
+			    	ficLogFmt.WriteLine("  REPARTITION DES ERREURS");
+			    	ficLogFmt.WriteLine();	
+			    	ficLogFmt.WriteLine("   - [LONGUEUR INCORRECTE] : {0}",iCptErr2);
+			    	ficLogFmt.WriteLine("   - [FORMAT INCORRECT]    : {0}",iCptErr1);
+			    	ficLogFmt.WriteLine("   - [NB RUM INCORRECT]    : {0}",iCptErr3);
 			
 				    // The reminder pointing to the menu is added only when there is at least one
 				    // error.
 				    if (iCptGlo > 0)
 				    {
-					    fichirssfmt2.WriteLine();	
-					    fichirssfmt2.WriteLine("   => Veuillez consulter le rapport de traitement en utilisant " + Environment.NewLine + "       le menu {Visualiser | Contrôles préliminaires des RSS}");
+					    ficLogFmt.WriteLine();	
+					    ficLogFmt.WriteLine("   => Veuillez consulter le rapport de traitement en utilisant " + Environment.NewLine + "       le menu {Visualiser | Contrôles préliminaires des RSS}");
 				    }
 			    }
 			    catch(Exception e)
@@ -2200,7 +2200,7 @@ namespace dalia
 			    }
 			    finally
 			    {
-				    fichirssfmt2.Close();
+				    ficLogFmt.Close();
 			    }
 		}
 
