@@ -20,12 +20,12 @@ namespace QUATEVIA.API.PP.MCO.DALIA
         /// </summary>
         public void DecouperRSS(string VersionRSS)
         {
-            int LongLigneDas;       //Longueur de la partie fixe du RSS
+            int LongPartieFixe;     //Longueur de la partie fixe du RSS
             int LongBlocDas;        //Longueur d'un bloc DAS
-            int LongDat1;           //Longueur de la clé du RSS
+            int LongCleRSS;         //Longueur de la clé du RSS
             int LongBlocAct;        //Longueur d'un bloc ACT
             int LongDetActe;        //Longueur du détail d'un acte
-            int PosInfGen_Dat1;     //Position de la clé du RSS
+            int PosCleRSS;          //Position de la clé du RSS
             int PosBlocVersion;     //Position du bloc Version du RSS
             int LongBlocVersion;    //Longueur du bloc Version du RSS
             int PosNombreDAS;       //Position du nb DAS
@@ -36,12 +36,12 @@ namespace QUATEVIA.API.PP.MCO.DALIA
             // counts and the end of the fixed part 22 characters further.
             if (VersionRSS == "111")
             {
-                LongLigneDas = 143;
+                LongPartieFixe = 143;
                 LongBlocDas = 8;
-                LongDat1 = 7;
+                LongCleRSS = 7;
                 LongBlocAct = 26;
                 LongDetActe = 8;
-                PosInfGen_Dat1 = 27;
+                PosCleRSS = 27;
                 PosBlocVersion = 9;
                 LongBlocVersion = 3;
                 PosNombreDAS = 103;
@@ -50,12 +50,12 @@ namespace QUATEVIA.API.PP.MCO.DALIA
             }
             else
             {
-                LongLigneDas = 165;
+                LongPartieFixe = 165;
                 LongBlocDas = 8;
-                LongDat1 = 20;
+                LongCleRSS = 20;
                 LongBlocAct = 26;
                 LongDetActe = 8;
-                PosInfGen_Dat1 = 27;
+                PosCleRSS = 27;
                 PosBlocVersion = 9;
                 LongBlocVersion = 3;
                 PosNombreDAS = 125;
@@ -82,7 +82,7 @@ namespace QUATEVIA.API.PP.MCO.DALIA
             String Ligne = String.Empty;
             // Initial key is only there to differ from the first real key, so the first matching
             // line always resets Ind to 1.
-            String Dat1 = "#$#$$$$";
+            String CleRSS = "#$#$$$$";
             int Ind = 1;
 
             try
@@ -90,7 +90,7 @@ namespace QUATEVIA.API.PP.MCO.DALIA
                 while ((Ligne = FicRSS.ReadLine()) != null)
                 {
                     // Shorter lines are skipped silently, since the fixed part would not fit.
-                    if (Ligne.Length >= LongLigneDas)
+                    if (Ligne.Length >= LongPartieFixe)
                     {
                         // Lines from another format version are ignored, so a file mixing versions
                         // only yields the records of the requested one.
@@ -99,10 +99,10 @@ namespace QUATEVIA.API.PP.MCO.DALIA
                             // Consecutive lines sharing the same key are numbered 1, 2, 3...; a new
                             // key restarts at 1. Only adjacent lines are grouped, so the input must be
                             // sorted by key.
-                            if (String.Compare(Ligne, PosInfGen_Dat1, Dat1, 0, LongDat1) != 0)
+                            if (String.Compare(Ligne, PosCleRSS, CleRSS, 0, LongCleRSS) != 0)
                             {
                                 Ind = 1;
-                                Dat1 = Ligne.Substring(PosInfGen_Dat1, LongDat1);
+                                CleRSS = Ligne.Substring(PosCleRSS, LongCleRSS);
                             }
                             else
                             {
@@ -114,7 +114,7 @@ namespace QUATEVIA.API.PP.MCO.DALIA
                             if (Ind <= 25)
                             {
                                 //Ecriture de la partie fixe du RSS
-                                TxtFicRSS.WriteLine("{0}{1}", Ind.ToString().PadLeft(2, '0'), Ligne.Substring(0, LongLigneDas));
+                                TxtFicRSS.WriteLine("{0}{1}", Ind.ToString().PadLeft(2, '0'), Ligne.Substring(0, LongPartieFixe));
 
                                 //Détails des DAS
                                 int nbreDas = 0;
@@ -133,7 +133,7 @@ namespace QUATEVIA.API.PP.MCO.DALIA
                                 {
                                     // Diagnosis blocks follow the fixed part directly, 8 characters
                                     // each, of which only the first 6 are kept.
-                                    TxtFicDAS.WriteLine("{0}{1}{2}{3}", Dat1, Ind.ToString().PadLeft(2, '0'), (i + 1).ToString().PadLeft(2, '0'), Ligne.Substring(LongLigneDas + i * LongBlocDas, 6));
+                                    TxtFicDAS.WriteLine("{0}{1}{2}{3}", CleRSS, Ind.ToString().PadLeft(2, '0'), (i + 1).ToString().PadLeft(2, '0'), Ligne.Substring(LongPartieFixe + i * LongBlocDas, 6));
                                 }
 
                                 //Détails des Actes
@@ -165,10 +165,10 @@ namespace QUATEVIA.API.PP.MCO.DALIA
                                     // "111", 2 diagnoses, 1 forgotten act, second act: 143 + 3*8 + 26
                                     // + 8 = 201. A line too short for this offset throws and ends the
                                     // whole run.
-                                    detActe = Ligne.Substring(LongLigneDas + (nbreActeOubli + nbreDas) * LongBlocDas + i * LongBlocAct + 8, LongDetActe);
+                                    detActe = Ligne.Substring(LongPartieFixe + (nbreActeOubli + nbreDas) * LongBlocDas + i * LongBlocAct + 8, LongDetActe);
                                     // The 8-character act detail is written as its first 7 characters,
                                     // a slash, then the last one.
-                                    TxtFicAct.WriteLine("{0}{1}{2}{3}/{4}", Dat1, Ind.ToString().PadLeft(2, '0'), (i + 1).ToString().PadLeft(2, '0'), detActe.Substring(0, 7), detActe.Substring(7, 1));
+                                    TxtFicAct.WriteLine("{0}{1}{2}{3}/{4}", CleRSS, Ind.ToString().PadLeft(2, '0'), (i + 1).ToString().PadLeft(2, '0'), detActe.Substring(0, 7), detActe.Substring(7, 1));
                                 }
                             }
                         }
