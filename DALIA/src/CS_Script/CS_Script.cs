@@ -11,9 +11,9 @@ namespace CS_Script
         public bool ExecuteSource(string sourceText, string ConnectionString, int iTypEtab, bool bAbsSSR, bool bAbsLS, bool bAbsPSY)
         {
 
-            CSharpCodeProvider objCSharpCodePrivider = new CSharpCodeProvider();
+            CSharpCodeProvider objCSharpCodeProvider = new CSharpCodeProvider();
 
-            System.CodeDom.Compiler.ICodeCompiler icc = objCSharpCodePrivider.CreateCompiler();
+            System.CodeDom.Compiler.ICodeCompiler icc = objCSharpCodeProvider.CreateCompiler();
 
             System.CodeDom.Compiler.CompilerParameters cplist = new System.CodeDom.Compiler.CompilerParameters();
 
@@ -29,9 +29,9 @@ namespace CS_Script
             cplist.ReferencedAssemblies.Add("System.Data.dll");
             cplist.ReferencedAssemblies.Add("System.Xml.dll");
 
-            foreach (Assembly ass in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (Assembly oAssembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                cplist.ReferencedAssemblies.Add(ass.Location);
+                cplist.ReferencedAssemblies.Add(oAssembly.Location);
             }
 
             System.CodeDom.Compiler.CompilerResults cr = icc.CompileAssemblyFromSource(cplist, sourceText);

@@ -319,7 +319,7 @@ namespace FileTransformer
 			string sLigneSortie="";
 			int iIndiceDebut=0;
 			int iIndiceFin=nb_transformations;
-			bool iBlanc =false;
+			bool bLigneRecopiee =false;
 			
 		
 			// initialisation du flux de lecture
@@ -350,7 +350,7 @@ namespace FileTransformer
 						bBonneLigne = true;
 						iIndiceDebut=0; 	
 						iIndiceFin=nb_transformations;
-						iBlanc = false;
+						bLigneRecopiee = false;
 						// on test s'il y a le champ identfiant 7 présent car il est utilisé pour aller chercher l'enregistrement 54 dans le fichier HOSP-PMSI
 						if((nb_transformations > 10) || (nb_transformations == 2))
 						{
@@ -384,7 +384,7 @@ namespace FileTransformer
 								// Types 111, 112 and 113 are copied unchanged and counted as
 								// correct lines.
 								monFluxSortie.WriteLine(sFLigne);
-								iBlanc=true;
+								bLigneRecopiee=true;
 							}
 							// pas de compatibilité sur les délais d'accouchement en 2006
 							else
@@ -394,7 +394,7 @@ namespace FileTransformer
 							}
 						}
 						
-						if(bBonneLigne && !iBlanc)
+						if(bBonneLigne && !bLigneRecopiee)
 						{
 							for(int i=iIndiceDebut;i<iIndiceFin;++i)
 							{
@@ -485,7 +485,7 @@ namespace FileTransformer
 						if(bBonneLigne)
 						{
 							iNbOK = iNbOK + 1;
-							if(!iBlanc)
+							if(!bLigneRecopiee)
 								monFluxSortie.WriteLine(sLigneSortie);
 						}
 						else

@@ -167,10 +167,10 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         {
             QUATEVIA.API.PP.UTILS.BD.AccesBD oAccesBD =  new AccesBD(sConxString);
             string sREQ = @"SELECT IIF((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)<0,ABS(T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD),0) FROM T_RESULDATIM INNER JOIN REF_TEST_DATIM ON T_RESULDATIM.TEST = REF_TEST_DATIM.TEST WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (T_RESULDATIM.TEST=" + iNotest.ToString() + ")";
-            double x = Convert.ToDouble(oAccesBD.doREQ_SEL(sREQ));
+            double dEcart = Convert.ToDouble(oAccesBD.doREQ_SEL(sREQ));
             sREQ = @"SELECT REF_TEST_DATIM.PONDER FROM REF_TEST_DATIM WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (REF_TEST_DATIM.TEST=" + iNotest.ToString() + ")";
-            double y = Convert.ToDouble(oAccesBD.doREQ_SEL(sREQ));
-            return Convert.ToString(y * Math.Min(x, 1)).Replace(",", ".");
+            double dPonder = Convert.ToDouble(oAccesBD.doREQ_SEL(sREQ));
+            return Convert.ToString(dPonder * Math.Min(dEcart, 1)).Replace(",", ".");
         }
     }
 }
