@@ -462,10 +462,10 @@ namespace FileTransformer
 											sLigneSortie = sLigneSortie + "                    ";
 										break;
 									case "3":
-										string sTest="";
-											iRetour = iGetZoneActe(sFLigne,out sTest);
+										string sZoneActe="";
+											iRetour = iGetZoneActe(sFLigne,out sZoneActe);
 											if (iRetour == 0)
-												sLigneSortie = sLigneSortie + sTest;
+												sLigneSortie = sLigneSortie + sZoneActe;
 											else
 											{
 												monFluxLog.WriteLine("[ERREUR][Ligne n°" + iNbLues.ToString() + "][Zone d'acte][" + sFLigne + "]");	

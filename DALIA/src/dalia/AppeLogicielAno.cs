@@ -350,17 +350,17 @@ namespace dalia
 			// générer une boite de dialogue pour renvoyer le répertoire sélectionné
 			FolderBrowserDialog OFolderBrowserDialog = new FolderBrowserDialog();
 			// déclaration de variables locales
-			string sRepancRSS = string.Empty;
+			string sRepInstall = string.Empty;
 			try 
 			{
 
 				// initialisation de la variable locale
-				if ((sRepancRSS = OIni.IniReadValue(NomLogANO, "INSTALL")) == string.Empty) 
+				if ((sRepInstall = OIni.IniReadValue(NomLogANO, "INSTALL")) == string.Empty) 
 				{
-					sRepancRSS = @"C:\Program Files\POP-T2A\" + NomLogANO;
+					sRepInstall = @"C:\Program Files\POP-T2A\" + NomLogANO;
 				}
 				// tester l'existence de l'injecteur RSS	 
-				FileInfo oFic = new FileInfo(sRepancRSS + @"\" + NomLogANO + @".exe");
+				FileInfo oFic = new FileInfo(sRepInstall + @"\" + NomLogANO + @".exe");
 
 				// test que l'injecteur RSS existe 
 				if (!oFic.Exists) 
@@ -378,9 +378,9 @@ namespace dalia
 					else 
 					{
 						// masjr de la variable locale avec le chemin d'accès valide
-						sRepancRSS = OFolderBrowserDialog.SelectedPath;
+						sRepInstall = OFolderBrowserDialog.SelectedPath;
 						// retest l'existence de genrsa
-						oFic = new FileInfo(sRepancRSS + @"\" + NomLogANO + @".exe");
+						oFic = new FileInfo(sRepInstall + @"\" + NomLogANO + @".exe");
 						// tester a nouveau
 						if (!oFic.Exists) 
 						{
@@ -389,9 +389,9 @@ namespace dalia
 					}
 				}
 				// ecrire le chemin d'accès de l'injecteur dans le fichier ini
-				OIni.IniWriteValue(NomLogANO, "INSTALL", sRepancRSS);
+				OIni.IniWriteValue(NomLogANO, "INSTALL", sRepInstall);
 				// transmission du paramégre contenant l'emplacement des fichiers à anonymiser 
-				Process.Start(sRepancRSS + @"\" + NomLogANO + @".exe",sFlagUtil);
+				Process.Start(sRepInstall + @"\" + NomLogANO + @".exe",sFlagUtil);
 			}
 			catch (Exception ex)
 			{
@@ -401,7 +401,7 @@ namespace dalia
 			{
 				OFolderBrowserDialog.Dispose();
 				OIni = null;
-				sRepancRSS = null;
+				sRepInstall = null;
 			}
 		}
 		// destruction de l'objet

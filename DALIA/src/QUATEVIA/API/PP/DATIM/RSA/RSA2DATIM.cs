@@ -68,14 +68,14 @@ namespace QUATEVIA.API.PP.DATIM.RSA {
 				sbTT_RSA_211.Append(sLigRSA.Substring(LG_RSA_FIX + (iNbUM  * LG_INFO_UM), iNbDas * LG_COD_DAS));
 				// Offset +3 skips the leading part of each 21-char activity record to reach its
 				// 8-char code; the occurrence count sits at +19 in the same record.
-				int iDebActDP = LG_RSA_FIX + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 3;
-				int iDebActUM = LG_RSA_FIX + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 19;
+				int iDebCodAct = LG_RSA_FIX + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 3;
+				int iDebNbOcc = LG_RSA_FIX + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 19;
 
 				// The act count is four digits, so up to 9999 records may be read; a line shorter
 				// than the declared records throws and the whole line becomes empty.
 				for (int i = 0 ; i < iNbAct ; i++) {
-					sbTT_RSA_211.Append(sLigRSA.Substring(iDebActDP + (i * LG_INFO_ACT),LG_COD_ACT));
-					sbTT_RSA_211.Append(sLigRSA.Substring(iDebActUM + (i * LG_INFO_ACT),LG_NB_OCC));
+					sbTT_RSA_211.Append(sLigRSA.Substring(iDebCodAct + (i * LG_INFO_ACT),LG_COD_ACT));
+					sbTT_RSA_211.Append(sLigRSA.Substring(iDebNbOcc + (i * LG_INFO_ACT),LG_NB_OCC));
 				}
 
 				return sbTT_RSA_211.ToString();
@@ -129,12 +129,12 @@ namespace QUATEVIA.API.PP.DATIM.RSA {
 				}
 
 				sbTT_RSA_213.Append(sLigRSA.Substring(174 + (iNbUM  * LG_INFO_UM), iNbDas * LG_COD_DAS));
-				int iDebActDP = 174 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 3;
-				int iDebActUM = 174 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 19;
+				int iDebCodAct = 174 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 3;
+				int iDebNbOcc = 174 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 19;
 
 				for (int i = 0 ; i < iNbAct ; i++) {
-					sbTT_RSA_213.Append(sLigRSA.Substring(iDebActDP + (i * LG_INFO_ACT),LG_COD_ACT));
-					sbTT_RSA_213.Append(sLigRSA.Substring(iDebActUM + (i * LG_INFO_ACT),LG_NB_OCC));
+					sbTT_RSA_213.Append(sLigRSA.Substring(iDebCodAct + (i * LG_INFO_ACT),LG_COD_ACT));
+					sbTT_RSA_213.Append(sLigRSA.Substring(iDebNbOcc + (i * LG_INFO_ACT),LG_NB_OCC));
 				}
 
 				return sbTT_RSA_213.ToString();
@@ -188,12 +188,12 @@ namespace QUATEVIA.API.PP.DATIM.RSA {
 				}
 
 				sbTT_RSA_214.Append(sLigRSA.Substring(177 + (iNbUM  * LG_INFO_UM), iNbDas * LG_COD_DAS));
-				int iDebActDP = 177 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 3;
-				int iDebActUM = 177 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 19;
+				int iDebCodAct = 177 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 3;
+				int iDebNbOcc = 177 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 19;
 
 				for (int i = 0 ; i < iNbAct ; i++) {
-					sbTT_RSA_214.Append(sLigRSA.Substring(iDebActDP + (i * LG_INFO_ACT),LG_COD_ACT));
-					sbTT_RSA_214.Append(sLigRSA.Substring(iDebActUM + (i * LG_INFO_ACT),LG_NB_OCC));
+					sbTT_RSA_214.Append(sLigRSA.Substring(iDebCodAct + (i * LG_INFO_ACT),LG_COD_ACT));
+					sbTT_RSA_214.Append(sLigRSA.Substring(iDebNbOcc + (i * LG_INFO_ACT),LG_NB_OCC));
 				}
 
 				return sbTT_RSA_214.ToString();
@@ -249,12 +249,12 @@ namespace QUATEVIA.API.PP.DATIM.RSA {
 				// Unit records are 19 chars, so 2 units skip 38 chars after the 187-char fixed
 				// block.
 				sbTT_RSA_215.Append(sLigRSA.Substring(187 + (iNbUM  * LG_INFO_UM), iNbDas * LG_COD_DAS));
-				int iDebActDP = 187 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 5;
-				int iDebActUM = 187 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 21;
+				int iDebCodAct = 187 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 5;
+				int iDebNbOcc = 187 + (iNbUM  * LG_INFO_UM)+ (iNbDas * LG_COD_DAS) + 21;
 
 				for (int i = 0 ; i < iNbAct ; i++) {
-					sbTT_RSA_215.Append(sLigRSA.Substring(iDebActDP + (i * LG_INFO_ACT),LG_COD_ACT));
-					sbTT_RSA_215.Append(sLigRSA.Substring(iDebActUM + (i * LG_INFO_ACT),LG_NB_OCC));
+					sbTT_RSA_215.Append(sLigRSA.Substring(iDebCodAct + (i * LG_INFO_ACT),LG_COD_ACT));
+					sbTT_RSA_215.Append(sLigRSA.Substring(iDebNbOcc + (i * LG_INFO_ACT),LG_NB_OCC));
 				}
 
 				return sbTT_RSA_215.ToString();
